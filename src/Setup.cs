@@ -101,7 +101,7 @@ public class Setup : Form {
 
     static void Extract(string dest) {
         Directory.CreateDirectory(dest);
-        string root = Path.GetFullPath(dest) + Path.DirectorySeparatorChar;
+        string root = Path.GetFullPath(dest).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
         using (Stream input = Assembly.GetExecutingAssembly().GetManifestResourceStream("payload.zip"))
         using (ZipArchive archive = new ZipArchive(input, ZipArchiveMode.Read)) {
             foreach (ZipArchiveEntry entry in archive.Entries) {

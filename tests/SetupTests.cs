@@ -20,6 +20,13 @@ public class SetupTests {
     }
 
     [Fact]
+    public void ExtractAcceptsAFolderWithATrailingSeparator() {
+        string folder = NewFolder();
+        Setup.Main(new[] { "--extract", folder + Path.DirectorySeparatorChar });
+        Assert.True(File.Exists(Path.Combine(folder, "Sytatia spielen.exe")));
+    }
+
+    [Fact]
     public void InstallAndPlayUnpacksStartsTheGameAndClosesTheWindow() {
         string data = NewFolder();
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
