@@ -61,12 +61,15 @@ public class Setup : Form {
         };
         install.Click += async (s, e) => await Install();
         Controls.Add(install);
+        // While the close box is hidden, the game is being set up: closing by keyboard or taskbar
+        // then would end the extraction halfway, so it is refused.
+        FormClosing += (s, e) => e.Cancel = !ControlBox && e.CloseReason == CloseReason.UserClosing;
     }
 
     async Task Install() {
         install.Enabled = false;
         shortcut.Enabled = false;
-        // Hiding the close box stops the window from being closed while extraction is running.
+        // Hiding the close box shows that the window can't be closed while the game is set up.
         ControlBox = false;
         progress.Style = ProgressBarStyle.Marquee;
         status.Text = "Einen Moment – das Spiel wird eingerichtet …";
@@ -88,6 +91,7 @@ public class Setup : Form {
                 WorkingDirectory = destination
             };
             Process.Start(launch);
+            ControlBox = true;
             Close();
         } catch (Exception error) {
             status.Text = "Einrichten fehlgeschlagen. Bitte erneut versuchen.";

@@ -35,13 +35,20 @@ public class SetupTests {
             var setup = new Setup();
             setup.Controls.OfType<CheckBox>().Single().Checked = false;
             setup.Shown += (s, e) => setup.Controls.OfType<Button>().Single().PerformClick();
+            Label status = setup.Controls.OfType<Label>().Last();
+            // Closing the window while the game is set up, as Alt+F4 does, is refused.
+            status.TextChanged += (s, e) => {
+                if (!status.Text.StartsWith("Einen Moment")) return;
+                setup.Close();
+                if (!setup.Visible) failure = "closed while setting up";
+            };
             // The failure path shows a message box. Then, or when the window is still open after a
             // minute, the windows are closed so that the test fails instead of waiting: one a tick,
-            // the topmost first, as a modal box must end before the window behind it can close.
+            // the topmost first, as a modal box must end before the window behind it can close. While
+            // the game is still unpacked, setup refuses to close until that ends.
             var watch = new System.Windows.Forms.Timer { Interval = 200 };
             DateTime start = DateTime.Now;
             watch.Tick += (s, e) => {
-                Label status = setup.Controls.OfType<Label>().Last();
                 if (status.Text.StartsWith("Einrichten fehlgeschlagen") || DateTime.Now - start > TimeSpan.FromMinutes(1)) {
                     failure = status.Text;
                     Application.OpenForms[Application.OpenForms.Count - 1].Close();
